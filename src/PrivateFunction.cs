@@ -7,8 +7,8 @@ namespace WBP_Home
     class PrivateFunction
     {
         /// <summary>
-        /// Checksum is the byte sum mod 256 as two uppercase hex ASCII characters, returned low
-        /// digit first. For example, a sum of 0x1AB gives "AB", which returns bytes 'B','A'.
+        /// Checksum is the byte sum mod 256 as two uppercase hex ASCII characters, high digit
+        /// first. For example, a sum of 0x1AB gives "AB", which returns bytes 'A','B'.
         /// </summary>
         internal static Byte[] GetChecksum(List<Byte> list)
         {
@@ -17,7 +17,7 @@ namespace WBP_Home
         internal static Byte[] GetChecksum(Byte[] byteList)
         {
             var CheckSum = (Convert.ToString(byteList.Sum(x => (int)x) % 256, 16).ToUpper().PadLeft(2, '0'));
-            return new Byte[] { (Byte)CheckSum[1], (Byte)CheckSum[0] };
+            return new Byte[] { (Byte)CheckSum[0], (Byte)CheckSum[1] };
         }
         internal static bool ChecksumOK(Byte[] byteList, int start, int length)
         {
