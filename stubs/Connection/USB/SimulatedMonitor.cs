@@ -22,11 +22,11 @@ namespace Connection.USB
                 AFib = afib;
             }
 
-            public DateTime Time;
-            public int Systole;
-            public int Diastole;
-            public int Pulse;
-            public bool AFib;
+            public DateTime Time { get; set; }
+            public int Systole { get; set; }
+            public int Diastole { get; set; }
+            public int Pulse { get; set; }
+            public bool AFib { get; set; }
         }
 
         private const byte ACK = 0x06;
@@ -52,20 +52,20 @@ namespace Connection.USB
         }
 
         #region State
-        public string Model;
-        public DateTime Clock = new DateTime(2026, 1, 1, 12, 0, 0);
-        public string UserID = "";
-        public string SerialNumber = "";
-        public byte[] DeviceID = new byte[7];
-        public byte[] BPMSetting = new byte[12];
+        public string Model { get; set; }
+        public DateTime Clock { get; set; } = new DateTime(2026, 1, 1, 12, 0, 0);
+        public string UserID { get; set; } = "";
+        public string SerialNumber { get; set; } = "";
+        public byte[] DeviceID { get; set; } = new byte[7];
+        public byte[] BPMSetting { get; set; } = new byte[12];
         /// <summary>
         /// Its tenth byte is the year offset of the readings' time.
         /// </summary>
-        public byte[] BPMSetting2 = new byte[12];
-        public byte[] MeasurementSetting = new byte[14];
-        public byte Mode;
-        public List<Reading> Casual = new List<Reading>();
-        public List<Reading> Diagnostic = new List<Reading>();
+        public byte[] BPMSetting2 { get; set; } = new byte[12];
+        public byte[] MeasurementSetting { get; set; } = new byte[14];
+        public byte Mode { get; set; }
+        public List<Reading> Casual { get; set; } = new List<Reading>();
+        public List<Reading> Diagnostic { get; set; } = new List<Reading>();
         #endregion State
 
         public override byte[] Read(int timeout)
