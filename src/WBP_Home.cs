@@ -134,8 +134,8 @@ namespace WBP_Home
         protected override void Device_OnConnected(UsbHid.UsbHidDevice device)
         {
             IsCheckFW = true;
-            this.SendMessage(Template(Enum.Command.DeviceVer_Read), null, 1, false, 100);
             Hid_device = device;
+            this.SendMessage(Template(Enum.Command.DeviceVer_Read), null, 1, false, 100);
         }
         /// <summary>
         /// The length of a report comes from byte 1. For VID 1241 the whole byte is the length.

@@ -362,8 +362,8 @@ namespace WBP_Home.Decode
             Nocturnaldata.data = new List<Data>();
             // This parser performs no checksum check. Byte 1 gives the record count, the start
             // date/hour is in bytes 2 to 5, and records start at index 15 with a 7-byte stride.
-            // Records beyond the list length throw.
-            if (dataAry.Count <= 35)
+            // A packet too short for its record count is refused.
+            if (dataAry.Count <= 35 || dataAry.Count < 15 + 7 * dataAry[1])
             {
                 return false;
             }

@@ -307,7 +307,7 @@ namespace WBP_Home.Decode
                 bpmSetting.EveAFrom = dataAry[2 + temp];
                 bpmSetting.EveATo = dataAry[3 + temp];
                 bpmSetting.DiagTimes = dataAry[4 + temp];
-                bpmSetting.WaitTime = dataAry[6 + temp] * 255 + dataAry[5 + temp];
+                bpmSetting.WaitTime = dataAry[6 + temp] * 256 + dataAry[5 + temp];
                 bpmSetting.RESTTime = dataAry[7 + temp];
                 bpmSetting.WorkingDay = dataAry[8 + temp];
                 // BitArray index 0 is the least significant bit, so tmp1[0] is mask 0x01 and

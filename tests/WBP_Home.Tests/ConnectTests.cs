@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Threading;
 using Connection.USB;
 using WBP_Home.Enum;
@@ -31,16 +32,17 @@ namespace WBP_Home.Tests
             try
             {
                 using var watchBP = new WBP_Home("key");
-                (WBP_Home_Ver, int) seen = default;
+                (WBP_Home_Ver, int, object) seen = default;
                 var connected = new ManualResetEventSlim();
                 watchBP.OnConnected += () =>
                 {
-                    seen = (watchBP.WBP_Home_ver, watchBP.Offset_Year);
+                    // The device that Resolve hands to the base connect must already be set.
+                    seen = (watchBP.WBP_Home_ver, watchBP.Offset_Year, typeof(WBP_Home).GetField("Hid_device", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(watchBP));
                     connected.Set();
                 };
                 Assert.True(watchBP.Connect());
                 Assert.True(connected.Wait(5000));
-                Assert.Equal((version, offsetYear), seen);
+                Assert.Equal((version, offsetYear, monitor), seen);
             }
             finally
             {

@@ -63,11 +63,11 @@ namespace WBP_Home.Tests
         {
             var monitor = new SimulatedMonitor("BT014")
             {
-                BPMSetting = new byte[] { 5, 10, 18, 22, 7, 30, 0, 3, 28, 0b0001_0001, 2, 0b1000_0001 }
+                BPMSetting = new byte[] { 5, 10, 18, 22, 7, 30, 1, 3, 28, 0b0001_0001, 2, 0b1000_0001 }
             };
             using var watchBP = Monitor.Connect(monitor);
             var setting = (BPMSetting)watchBP.Ask(ToCommand.BPMSetting_Read());
-            Assert.Equal((5, 22, 7, 30, 28, 2), (setting.MorAFrom, setting.EveATo, setting.DiagTimes, setting.WaitTime, setting.WorkingDay, setting.MemorySet));
+            Assert.Equal((5, 22, 7, 286, 28, 2), (setting.MorAFrom, setting.EveATo, setting.DiagTimes, setting.WaitTime, setting.WorkingDay, setting.MemorySet));
             Assert.Equal((true, true, false), (setting.Setting1.Linear_Or_Passive_Value, setting.Setting1.BeepOn_Or_BeepOff, setting.Setting1.Kpa));
             Assert.Equal((true, true, false), (setting.Setting2.ALL_AFIBOn_Or_AFIBOff, setting.Setting2.NocturnalMode, setting.Setting2.NocturnalModeAFIB));
 

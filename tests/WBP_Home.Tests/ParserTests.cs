@@ -26,5 +26,16 @@ namespace WBP_Home.Tests
             frame[3] = 0x35;
             Assert.False(DeviceInfoParser.ParseDeviceName(frame, out _));
         }
+
+        [Fact]
+        public void ANocturnalPacketShorterThanItsCountIsRefused()
+        {
+            // 36 bytes hold three 7-byte records from index 15; byte 1 claims four.
+            var packet = new List<byte>(new byte[36]) { [1] = 4 };
+            Assert.False(DataParser.ParseNocturnalData(packet, out _));
+            packet[1] = 3;
+            Assert.True(DataParser.ParseNocturnalData(packet, out NocturnalData nocturnal));
+            Assert.Equal(3, nocturnal.data.Count);
+        }
     }
 }
