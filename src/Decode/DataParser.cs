@@ -16,14 +16,11 @@ namespace WBP_Home.Decode
             try
             {
 
-                for (int i = 1; i <= (size - 2); i++)
+                for (int i = 1; i <= size - 2; i++)
                 {
                     checksum = (byte)(checksum + DataAry[i]);
                 }
-                char[] cc = String.Format("{0:X2}", checksum).ToCharArray();
-
-                string strChk = String.Format(@"{0}{1}", cc[0], cc[1]);
-                string strRecChk = String.Format("{0:X2}", DataAry[size - 1]);
+                string strChk = String.Format("{0:X2}", checksum);
 
                 if (String.Format("{0:X2}", DataAry[size - 1]) == strChk)
                     return true;
@@ -48,7 +45,7 @@ namespace WBP_Home.Decode
             // The expected length is count*17 + 30, with the count taken from byte 3. For example,
             // 2 averaged records give 64 bytes. The records start at index 29, and the last byte
             // is the checksum.
-            int datasize = dataAry[3] * 17 + 28 + 1 + 1;
+            int datasize = dataAry[3] * 17 + 30;
             if (dataAry.Count != datasize)
             {
                 return false;
@@ -67,7 +64,7 @@ namespace WBP_Home.Decode
             {
                 // Each 17-byte record holds 3 average bytes, 4 time-stamp bytes, 9 bytes for the
                 // three single readings, and 1 flag byte.
-                UsualDataWithEach.MData.Add(DecodeUsualModeAvgData(dataAry, 28 + 17 * j + 1, OffSetYear));
+                UsualDataWithEach.MData.Add(DecodeUsualModeAvgData(dataAry, 29 + 17 * j, OffSetYear));
             }
             return true;
         }
@@ -131,9 +128,9 @@ namespace WBP_Home.Decode
             // added as the last element after the regular readings.
             Data data3 = new Data()
             {
-                Systole = dataAry[8 + 7 * (count) + 0],
-                Diastole = dataAry[8 + 7 * (count) + 1],
-                Pulse = dataAry[8 + 7 * (count) + 2],
+                Systole = dataAry[8 + 7 * count + 0],
+                Diastole = dataAry[8 + 7 * count + 1],
+                Pulse = dataAry[8 + 7 * count + 2],
                 MeasureDateTime = DateTimeOffset.MinValue,
                 DataType = Data.DataTypeEnum.usual
             };
@@ -164,31 +161,31 @@ namespace WBP_Home.Decode
                     Pulse = dataAry[1 + 7 * i + 2]
                 };
 
-                String msb1 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[1 + 7 * i + 3]));
-                String msb2 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[1 + 7 * i + 4]));
-                String msb3 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[1 + 7 * i + 5]));
-                String msb4 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[1 + 7 * i + 6]));
+                String bits1 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[1 + 7 * i + 3]));
+                String bits2 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[1 + 7 * i + 4]));
+                String bits3 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[1 + 7 * i + 5]));
+                String bits4 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[1 + 7 * i + 6]));
 
 
                 // Character 0 of each 8-character bit string is treated as the most significant
-                // bit. The 5-bit year is msb4[0] followed by msb1[0..3], e.g. "10111" = 23, which
+                // bit. The 5-bit year is bits4[0] followed by bits1[0..3], e.g. "10111" = 23, which
                 // gives year "2023" when the offset is 0.
-                String sb_arrhymia = String.Empty;
-                sb_arrhymia += msb4[0].ToString();
+                String sb_year = String.Empty;
+                sb_year += bits4[0].ToString();
                 for (int d = 0; d < 4; d++)
                 {
-                    sb_arrhymia += msb1[d].ToString();
+                    sb_year += bits1[d].ToString();
                 }
 
-                int strArrhythmia = Convert.ToByte(sb_arrhymia, 2);
-                var time_y = String.Format(@"20{0:00}", strArrhythmia + OffSetYear);
+                int year = Convert.ToByte(sb_year, 2);
+                var time_y = String.Format(@"20{0:00}", year + OffSetYear);
 
                 String sb_month = String.Empty;
-                // Month is 4 bits, day is 5 bits, hour is 5 bits split across msb2 and msb3, and
-                // minute is the 6 low bits of msb3.
+                // Month is 4 bits, day is 5 bits, hour is 5 bits split across bits2 and bits3, and
+                // minute is the 6 low bits of bits3.
                 for (int k = 4; k < 8; k++)
                 {
-                    sb_month += msb1[k].ToString();
+                    sb_month += bits1[k].ToString();
                 }
 
                 var time_mon = Convert.ToByte(sb_month, 2).ToString();
@@ -197,7 +194,7 @@ namespace WBP_Home.Decode
 
                 for (int j = 0; j < 5; j++)
                 {
-                    sb_date += msb2[j].ToString();
+                    sb_date += bits2[j].ToString();
                 }
 
                 var time_d = Convert.ToByte(sb_date, 2).ToString();
@@ -205,20 +202,20 @@ namespace WBP_Home.Decode
                 String sb_time_HH = String.Empty;
                 for (int d = 5; d < 8; d++)
                 {
-                    sb_time_HH += msb2[d].ToString();
+                    sb_time_HH += bits2[d].ToString();
                 }
 
                 for (int g = 0; g < 2; g++)
                 {
-                    sb_time_HH += msb3[g].ToString();
+                    sb_time_HH += bits3[g].ToString();
                 }
 
-                int strTime_HH = Convert.ToByte(sb_time_HH, 2);
+                int time_HH = Convert.ToByte(sb_time_HH, 2);
 
                 String sb_time_MM = String.Empty;
                 for (int d = 2; d < 8; d++)
                 {
-                    sb_time_MM += msb3[d].ToString();
+                    sb_time_MM += bits3[d].ToString();
                 }
 
                 int time_MM = Convert.ToByte(sb_time_MM, 2);
@@ -233,9 +230,9 @@ namespace WBP_Home.Decode
                 {
                     // The offset is the local offset at parse time, not the offset in effect when
                     // the reading was taken.
-                    data.MeasureDateTime = new DateTimeOffset(int.Parse(time_y), Int32.Parse(time_mon), Int32.Parse(time_d), strTime_HH, time_MM, 0, DateTimeOffset.Now.Offset);
+                    data.MeasureDateTime = new DateTimeOffset(int.Parse(time_y), Int32.Parse(time_mon), Int32.Parse(time_d), time_HH, time_MM, 0, DateTimeOffset.Now.Offset);
                 }
-                if (msb4[7] != '0')
+                if (bits4[7] != '0')
                 {
                     data.Arr = ArrhythmiaEnum.AFIB;
                 }
@@ -246,13 +243,13 @@ namespace WBP_Home.Decode
 
                 // The am bit takes precedence over the pm bit. If neither bit is set, Ampm keeps
                 // its default.
-                if (msb4[5] != '0')
+                if (bits4[5] != '0')
                 {
                     data.Ampm = Data.AMPM.am;
                 }
                 else
                 {
-                    if (msb4[6] != '0')
+                    if (bits4[6] != '0')
                     {
                         data.Ampm = Data.AMPM.pm;
                     }
@@ -266,9 +263,9 @@ namespace WBP_Home.Decode
             // that are read. They follow the 56 records at a 7-byte stride.
             Data data1 = new Data()
             {
-                Systole = dataAry[1 + 7 * (count) + 0],
-                Diastole = dataAry[1 + 7 * (count) + 1],
-                Pulse = dataAry[1 + 7 * (count) + 2],
+                Systole = dataAry[1 + 7 * count + 0],
+                Diastole = dataAry[1 + 7 * count + 1],
+                Pulse = dataAry[1 + 7 * count + 2],
                 DateType = Data.DateTypeEnum.Average,
                 DataType = Data.DataTypeEnum.diagnostic
             };
@@ -432,73 +429,73 @@ namespace WBP_Home.Decode
                     data.Diastole = dataAry[15 + 7 * i + 1];
                     data.Pulse = dataAry[15 + 7 * i + 2];
                 }
-                String msb1 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[15 + 7 * i + 3]));
-                String msb2 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[15 + 7 * i + 4]));
-                String msb3 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[15 + 7 * i + 5]));
-                String msb4 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[15 + 7 * i + 6]));
+                String bits1 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[15 + 7 * i + 3]));
+                String bits2 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[15 + 7 * i + 4]));
+                String bits3 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[15 + 7 * i + 5]));
+                String bits4 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[15 + 7 * i + 6]));
 
 
-                String sb_arrhymia = String.Empty;
-                sb_arrhymia += msb4[0].ToString();
+                String sb_year = String.Empty;
+                sb_year += bits4[0].ToString();
                 for (int d = 0; d < 4; d++)
                 {
-                    sb_arrhymia += msb1[d].ToString();
+                    sb_year += bits1[d].ToString();
                 }
 
-                int strArrhythmia = Convert.ToByte(sb_arrhymia, 2);
+                int year = Convert.ToByte(sb_year, 2);
                 // Unlike the other decoders, the year here is added to 2000 numerically instead of
                 // being formatted as a string.
-                strArrhythmia += OffSetYear;
+                year += OffSetYear;
 
 
                 String sb_month = String.Empty;
                 for (int k = 4; k < 8; k++)
                 {
-                    sb_month += msb1[k].ToString();
+                    sb_month += bits1[k].ToString();
                 }
 
-                int strMonth = Convert.ToByte(sb_month, 2);
+                int month = Convert.ToByte(sb_month, 2);
 
 
                 String sb_date = String.Empty;
                 for (int j = 0; j < 5; j++)
                 {
-                    sb_date += msb2[j].ToString();
+                    sb_date += bits2[j].ToString();
                 }
 
-                int strDate = Convert.ToByte(sb_date, 2);
+                int day = Convert.ToByte(sb_date, 2);
 
 
                 String sb_time_HH = String.Empty;
                 for (int d = 5; d < 8; d++)
                 {
-                    sb_time_HH += msb2[d].ToString();
+                    sb_time_HH += bits2[d].ToString();
                 }
 
                 for (int g = 0; g < 2; g++)
                 {
-                    sb_time_HH += msb3[g].ToString();
+                    sb_time_HH += bits3[g].ToString();
                 }
 
-                int strTime_HH = Convert.ToByte(sb_time_HH, 2);
+                int time_HH = Convert.ToByte(sb_time_HH, 2);
 
                 String sb_time_MM = String.Empty;
                 for (int d = 2; d < 8; d++)
                 {
-                    sb_time_MM += msb3[d].ToString();
+                    sb_time_MM += bits3[d].ToString();
                 }
 
-                int strTime_MM = Convert.ToByte(sb_time_MM, 2);
+                int time_MM = Convert.ToByte(sb_time_MM, 2);
 
-                if (strMonth == 0 && strDate == 0)
+                if (month == 0 && day == 0)
                 {
                     data.MeasureDateTime = DateTimeOffset.MinValue;
                 }
                 else
                 {
-                    data.MeasureDateTime = new DateTimeOffset(2000 + strArrhythmia, strMonth, strDate, strTime_HH, strTime_MM, 0, DateTimeOffset.Now.Offset);
+                    data.MeasureDateTime = new DateTimeOffset(2000 + year, month, day, time_HH, time_MM, 0, DateTimeOffset.Now.Offset);
                 }
-                if (msb4[7] != '0')
+                if (bits4[7] != '0')
                 {
                     data.Arr = ArrhythmiaEnum.AFIB;
                 }
@@ -507,7 +504,7 @@ namespace WBP_Home.Decode
 
                     // AFIB takes precedence over PAD. Bit 1 also sets the night mark below, so a
                     // PAD record is always night.
-                    if (msb4[1] != '0')
+                    if (bits4[1] != '0')
                     {
                         data.Arr = ArrhythmiaEnum.PAD;
                     }
@@ -516,13 +513,13 @@ namespace WBP_Home.Decode
                         data.Arr = ArrhythmiaEnum.noArr;
                     }
                 }
-                if (msb4[5] != '0')
+                if (bits4[5] != '0')
                 {
                     data.Ampm = Data.AMPM.am;
                 }
                 else
                 {
-                    if (msb4[6] != '0')
+                    if (bits4[6] != '0')
                     {
                         data.Ampm = Data.AMPM.pm;
                     }
@@ -530,15 +527,15 @@ namespace WBP_Home.Decode
 
                 // The night bit takes precedence over the day bit. If neither is set, DayNight
                 // keeps its default.
-                if (msb4[1] != '0')
+                if (bits4[1] != '0')
                 {
-                    data.DayNight = Class.Data.DayNightEnum.night;
+                    data.DayNight = Data.DayNightEnum.night;
                 }
                 else
                 {
-                    if (msb4[4] != '0')
+                    if (bits4[4] != '0')
                     {
-                        data.DayNight = Class.Data.DayNightEnum.day;
+                        data.DayNight = Data.DayNightEnum.day;
                     }
                 }
 
@@ -630,26 +627,26 @@ namespace WBP_Home.Decode
             };
 
 
-            String msb1 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 3]));
-            String msb2 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 4]));
-            String msb3 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 5]));
-            String msb4 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 6]));
+            String bits1 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 3]));
+            String bits2 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 4]));
+            String bits3 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 5]));
+            String bits4 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 6]));
 
 
-            String sb_arrhymia = String.Empty;
-            sb_arrhymia += msb4[0].ToString();
+            String sb_year = String.Empty;
+            sb_year += bits4[0].ToString();
             for (int d = 0; d < 4; d++)
             {
-                sb_arrhymia += msb1[d].ToString();
+                sb_year += bits1[d].ToString();
             }
 
-            int strArrhythmia = Convert.ToByte(sb_arrhymia, 2);
-            var time_y = String.Format(@"20{0:00}", strArrhythmia + OffSetYear);
+            int year = Convert.ToByte(sb_year, 2);
+            var time_y = String.Format(@"20{0:00}", year + OffSetYear);
 
             String sb_month = String.Empty;
             for (int k = 4; k < 8; k++)
             {
-                sb_month += msb1[k].ToString();
+                sb_month += bits1[k].ToString();
             }
 
             var time_mon = Convert.ToByte(sb_month, 2).ToString();
@@ -658,7 +655,7 @@ namespace WBP_Home.Decode
 
             for (int j = 0; j < 5; j++)
             {
-                sb_date += msb2[j].ToString();
+                sb_date += bits2[j].ToString();
             }
 
             var time_d = Convert.ToByte(sb_date, 2).ToString();
@@ -666,20 +663,20 @@ namespace WBP_Home.Decode
             String sb_time_HH = String.Empty;
             for (int d = 5; d < 8; d++)
             {
-                sb_time_HH += msb2[d].ToString();
+                sb_time_HH += bits2[d].ToString();
             }
 
             for (int g = 0; g < 2; g++)
             {
-                sb_time_HH += msb3[g].ToString();
+                sb_time_HH += bits3[g].ToString();
             }
 
-            int strTime_HH = Convert.ToByte(sb_time_HH, 2);
+            int time_HH = Convert.ToByte(sb_time_HH, 2);
 
             String sb_time_MM = String.Empty;
             for (int d = 2; d < 8; d++)
             {
-                sb_time_MM += msb3[d].ToString();
+                sb_time_MM += bits3[d].ToString();
             }
 
             int time_MM = Convert.ToByte(sb_time_MM, 2);
@@ -689,9 +686,9 @@ namespace WBP_Home.Decode
             }
             else
             {
-                data.MeasureDateTime = new DateTimeOffset(Int32.Parse(time_y), Int32.Parse(time_mon), Int32.Parse(time_d), strTime_HH, time_MM, 0, DateTimeOffset.Now.Offset);
+                data.MeasureDateTime = new DateTimeOffset(Int32.Parse(time_y), Int32.Parse(time_mon), Int32.Parse(time_d), time_HH, time_MM, 0, DateTimeOffset.Now.Offset);
             }
-            if (msb4[7] != '0')
+            if (bits4[7] != '0')
             {
                 data.Arr = ArrhythmiaEnum.AFIB;
             }
@@ -700,14 +697,14 @@ namespace WBP_Home.Decode
                 data.Arr = ArrhythmiaEnum.noArr;
             }
 
-            if (msb4[2] != '0')
+            if (bits4[2] != '0')
             {
                 data.DataType = AvgData.DataTypeEnum.usual;
             }
 
             // When both type bits are set, diagnostic wins because it is assigned last. When
             // neither is set, DataType keeps its default.
-            if (msb4[3] != '0')
+            if (bits4[3] != '0')
             {
                 data.DataType = AvgData.DataTypeEnum.diagnostic;
             }
@@ -754,26 +751,26 @@ namespace WBP_Home.Decode
             };
 
 
-            String msb1 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 3]));
-            String msb2 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 4]));
-            String msb3 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 5]));
-            String msb4 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 6]));
+            String bits1 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 3]));
+            String bits2 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 4]));
+            String bits3 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 5]));
+            String bits4 = FormatTransfer.To8bit(FormatTransfer.ByteToString(dataAry[offset + 6]));
 
 
-            String sb_arrhymia = String.Empty;
-            sb_arrhymia += msb4[0].ToString();
+            String sb_year = String.Empty;
+            sb_year += bits4[0].ToString();
             for (int d = 0; d < 4; d++)
             {
-                sb_arrhymia += msb1[d].ToString();
+                sb_year += bits1[d].ToString();
             }
 
-            int strArrhythmia = Convert.ToByte(sb_arrhymia, 2);
-            var time_y = String.Format(@"20{0:00}", strArrhythmia + OffSetYear);
+            int year = Convert.ToByte(sb_year, 2);
+            var time_y = String.Format(@"20{0:00}", year + OffSetYear);
 
             String sb_month = String.Empty;
             for (int k = 4; k < 8; k++)
             {
-                sb_month += msb1[k].ToString();
+                sb_month += bits1[k].ToString();
             }
 
             var time_mon = Convert.ToByte(sb_month, 2).ToString();
@@ -782,7 +779,7 @@ namespace WBP_Home.Decode
 
             for (int j = 0; j < 5; j++)
             {
-                sb_date += msb2[j].ToString();
+                sb_date += bits2[j].ToString();
             }
 
             var time_d = Convert.ToByte(sb_date, 2).ToString();
@@ -790,20 +787,20 @@ namespace WBP_Home.Decode
             String sb_time_HH = String.Empty;
             for (int d = 5; d < 8; d++)
             {
-                sb_time_HH += msb2[d].ToString();
+                sb_time_HH += bits2[d].ToString();
             }
 
             for (int g = 0; g < 2; g++)
             {
-                sb_time_HH += msb3[g].ToString();
+                sb_time_HH += bits3[g].ToString();
             }
 
-            int strTime_HH = Convert.ToByte(sb_time_HH, 2);
+            int time_HH = Convert.ToByte(sb_time_HH, 2);
 
             String sb_time_MM = String.Empty;
             for (int d = 2; d < 8; d++)
             {
-                sb_time_MM += msb3[d].ToString();
+                sb_time_MM += bits3[d].ToString();
             }
 
             int time_MM = Convert.ToByte(sb_time_MM, 2);
@@ -813,9 +810,9 @@ namespace WBP_Home.Decode
             }
             else
             {
-                data.MeasureDateTime = new DateTimeOffset(Int32.Parse(time_y), Int32.Parse(time_mon), Int32.Parse(time_d), strTime_HH, time_MM, 0, DateTimeOffset.Now.Offset);
+                data.MeasureDateTime = new DateTimeOffset(Int32.Parse(time_y), Int32.Parse(time_mon), Int32.Parse(time_d), time_HH, time_MM, 0, DateTimeOffset.Now.Offset);
             }
-            if (msb4[7] != '0')
+            if (bits4[7] != '0')
             {
                 data.Arr = ArrhythmiaEnum.AFIB;
             }
@@ -827,12 +824,12 @@ namespace WBP_Home.Decode
 
             // When both type bits are set, diagnostic wins because it is assigned last. When
             // neither is set, DataType keeps its default.
-            if (msb4[2] != '0')
+            if (bits4[2] != '0')
             {
                 data.DataType = Data.DataTypeEnum.usual;
             }
 
-            if (msb4[3] != '0')
+            if (bits4[3] != '0')
             {
                 data.DataType = Data.DataTypeEnum.diagnostic;
             }
