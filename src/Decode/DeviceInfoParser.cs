@@ -25,7 +25,7 @@ namespace WBP_Home.Decode
                 return false;
             }
 
-            byte chechsum = 0;
+            byte checksum = 0;
 
             try
             {
@@ -33,7 +33,7 @@ namespace WBP_Home.Decode
                 for (int i = 1; i <= size - 3; i++)
                 {
                     // Casual check sum
-                    chechsum = (byte)(chechsum + DataAry[i]); // 累加
+                    checksum = (byte)(checksum + DataAry[i]); // 累加
                 }
             }
             catch
@@ -41,18 +41,17 @@ namespace WBP_Home.Decode
             }
 
 
-            var ASCcode = Encoding.ASCII;
             // X2 always gives exactly two characters for a byte, so the last two characters are
             // the whole string.
-            char[] chechsumHexASCII = chechsum.ToString("X2").ToCharArray();
+            char[] checksumHexASCII = checksum.ToString("X2").ToCharArray();
             char[] checkSumHexAry = new char[]
             {
-                chechsumHexASCII[chechsumHexASCII.Length - 2],
-                chechsumHexASCII[chechsumHexASCII.Length - 1]
+                checksumHexASCII[checksumHexASCII.Length - 2],
+                checksumHexASCII[checksumHexASCII.Length - 1]
             };
-            var tmp = ASCcode.GetBytes(checkSumHexAry);
+            var checksumBytes = Encoding.ASCII.GetBytes(checkSumHexAry);
 
-            if (size == 0 || DataAry[size - 2] != tmp[0] || DataAry[size - 1] != tmp[1])
+            if (size == 0 || DataAry[size - 2] != checksumBytes[0] || DataAry[size - 1] != checksumBytes[1])
                 return false;
 
             return true;
@@ -64,7 +63,7 @@ namespace WBP_Home.Decode
         /// </summary>
         static bool CheckSumData(List<byte> DataAry, int size)
         {
-            byte chechsum = 0;
+            byte checksum = 0;
 
             // 算checksum
             try
@@ -74,13 +73,11 @@ namespace WBP_Home.Decode
                 for (int i = 1; i <= size - 2; i++)
                 {
                     // Casual check sum
-                    chechsum = (byte)(chechsum + DataAry[i]); // 累加
+                    checksum = (byte)(checksum + DataAry[i]); // 累加
                 }
 
-                var chechsumhex = string.Format("{0:X2}", chechsum);
-                char[] charArray = chechsumhex.ToCharArray();
-                var checksum = string.Format("{0}{1}", charArray[0], charArray[1]);
-                return (string.Format("{0:X2}", DataAry[size - 1]) == checksum);
+                var checksumHex = string.Format("{0:X2}", checksum);
+                return string.Format("{0:X2}", DataAry[size - 1]) == checksumHex;
             }
             catch
             {
@@ -113,8 +110,7 @@ namespace WBP_Home.Decode
 
             byte[] tmpDataAry = dataAry.ToArray();
 
-            #region tmp
-            string tmp = string.Empty;
+            string deviceIDHex = string.Empty;
 
             if (tmpDataAry != null)
             {
@@ -125,15 +121,12 @@ namespace WBP_Home.Decode
                 for (int iter = 1; iter < tmpDataAry.Length - 1; iter++)
                 {
                     sbArray.Append(tmpDataAry[iter].ToString("X2"));
-                    sbArray.Append("");
                 }
 
-                tmp = sbArray.ToString();
+                deviceIDHex = sbArray.ToString();
             }
-            #endregion
 
-
-            Device_ID = tmp;
+            Device_ID = deviceIDHex;
 
             return true;
         }
@@ -164,8 +157,7 @@ namespace WBP_Home.Decode
             // used.
             for (int i = 1; i <= 20; i++)
             {
-                byte[] tmp = new byte[] { dataAry[i] };
-                if (tmp[0] == 0)
+                if (dataAry[i] == 0)
                 {
                     break;
                 }
@@ -240,8 +232,7 @@ namespace WBP_Home.Decode
             // zero pairs are kept here as "\0".
             for (int i = 1; i < dataAry.Count - 2; i++)
             {
-                byte[] temp = new byte[] { dataAry[i], dataAry[++i] };
-                deviceName += FormatTransfer.ByteToString(temp);
+                deviceName += FormatTransfer.ByteToString(new byte[] { dataAry[i], dataAry[++i] });
             }
 
             return true;
@@ -299,40 +290,40 @@ namespace WBP_Home.Decode
 
             if (CheckSumData(dataAry, dataAry.Count))
             {
-                int temp = dataAry.Count == 13 ? 0 : 1;
+                int headerLength = dataAry.Count == 13 ? 0 : 1;
 
                 // Count is 14 here, so the payload fields start at index 1, after the header.
-                bpmSetting.MorAFrom = dataAry[0 + temp];
-                bpmSetting.MorATo = dataAry[1 + temp];
-                bpmSetting.EveAFrom = dataAry[2 + temp];
-                bpmSetting.EveATo = dataAry[3 + temp];
-                bpmSetting.DiagTimes = dataAry[4 + temp];
-                bpmSetting.WaitTime = dataAry[6 + temp] * 256 + dataAry[5 + temp];
-                bpmSetting.RESTTime = dataAry[7 + temp];
-                bpmSetting.WorkingDay = dataAry[8 + temp];
-                // BitArray index 0 is the least significant bit, so tmp1[0] is mask 0x01 and
-                // tmp1[7] is 0x80.
-                BitArray tmp1 = new BitArray(new byte[] { dataAry[9 + temp] });
-                bpmSetting.Setting1.Linear_Or_Passive_Value = tmp1[0];
-                bpmSetting.Setting1.MeasureOnOffLine = tmp1[1];
-                bpmSetting.Setting1.O12h_Or_24h = tmp1[2];
-                bpmSetting.Setting1.AutoSendDataAfterMeasure = tmp1[3];
-                bpmSetting.Setting1.BeepOn_Or_BeepOff = tmp1[4];
-                bpmSetting.Setting1.WithEliminate1DayReading = tmp1[5];
-                bpmSetting.Setting1.Kpa = tmp1[6];
-                bpmSetting.Setting1.With_Or_Without_LabVIEW_RS232 = tmp1[7];
+                bpmSetting.MorAFrom = dataAry[0 + headerLength];
+                bpmSetting.MorATo = dataAry[1 + headerLength];
+                bpmSetting.EveAFrom = dataAry[2 + headerLength];
+                bpmSetting.EveATo = dataAry[3 + headerLength];
+                bpmSetting.DiagTimes = dataAry[4 + headerLength];
+                bpmSetting.WaitTime = dataAry[6 + headerLength] * 256 + dataAry[5 + headerLength];
+                bpmSetting.RESTTime = dataAry[7 + headerLength];
+                bpmSetting.WorkingDay = dataAry[8 + headerLength];
+                // BitArray index 0 is the least significant bit, so setting1Bits[0] is mask 0x01
+                // and setting1Bits[7] is 0x80.
+                BitArray setting1Bits = new BitArray(new byte[] { dataAry[9 + headerLength] });
+                bpmSetting.Setting1.Linear_Or_Passive_Value = setting1Bits[0];
+                bpmSetting.Setting1.MeasureOnOffLine = setting1Bits[1];
+                bpmSetting.Setting1.O12h_Or_24h = setting1Bits[2];
+                bpmSetting.Setting1.AutoSendDataAfterMeasure = setting1Bits[3];
+                bpmSetting.Setting1.BeepOn_Or_BeepOff = setting1Bits[4];
+                bpmSetting.Setting1.WithEliminate1DayReading = setting1Bits[5];
+                bpmSetting.Setting1.Kpa = setting1Bits[6];
+                bpmSetting.Setting1.With_Or_Without_LabVIEW_RS232 = setting1Bits[7];
 
-                bpmSetting.MemorySet = dataAry[10 + temp];
+                bpmSetting.MemorySet = dataAry[10 + headerLength];
 
-                BitArray tmp = new BitArray(new byte[] { dataAry[11 + temp] });
-                bpmSetting.Setting2.ALL_AFIBOn_Or_AFIBOff = tmp[0];
-                bpmSetting.Setting2.UsualMode_PADOn_Or_PADOff = tmp[1];
-                bpmSetting.Setting2.UsualMode_AFIBOn_Or_AFIBOff = tmp[2];
-                bpmSetting.Setting2.ALL_BeepOn_Or_BeepOff = tmp[3];
-                bpmSetting.Setting2.ALL_PADOn_Or_PADOff = tmp[4];
-                bpmSetting.Setting2.NocturnalModePAD = tmp[5];
-                bpmSetting.Setting2.NocturnalModeAFIB = tmp[6];
-                bpmSetting.Setting2.NocturnalMode = tmp[7];
+                BitArray setting2Bits = new BitArray(new byte[] { dataAry[11 + headerLength] });
+                bpmSetting.Setting2.ALL_AFIBOn_Or_AFIBOff = setting2Bits[0];
+                bpmSetting.Setting2.UsualMode_PADOn_Or_PADOff = setting2Bits[1];
+                bpmSetting.Setting2.UsualMode_AFIBOn_Or_AFIBOff = setting2Bits[2];
+                bpmSetting.Setting2.ALL_BeepOn_Or_BeepOff = setting2Bits[3];
+                bpmSetting.Setting2.ALL_PADOn_Or_PADOff = setting2Bits[4];
+                bpmSetting.Setting2.NocturnalModePAD = setting2Bits[5];
+                bpmSetting.Setting2.NocturnalModeAFIB = setting2Bits[6];
+                bpmSetting.Setting2.NocturnalMode = setting2Bits[7];
 
                 return true;
             }
@@ -353,27 +344,27 @@ namespace WBP_Home.Decode
 
             if (CheckSumData(dataAry, dataAry.Count))
             {
-                int temp = dataAry.Count == 13 ? 0 : 1;
+                int headerLength = dataAry.Count == 13 ? 0 : 1;
 
                 // The raw byte is cast without a range check, so codes outside 3 to 5 give unnamed
                 // BaudRate values.
-                bpmSetting.BaudRate = (BaudRate)dataAry[7 + temp];
+                bpmSetting.BaudRate = (BaudRate)dataAry[7 + headerLength];
                 // The byte counts tenths: 42 gives 4.2.
-                bpmSetting.Batteryf = dataAry[11 + temp] / 10d;
-                bpmSetting.OffsetYear = dataAry[9 + temp];
+                bpmSetting.Batteryf = dataAry[11 + headerLength] / 10d;
+                bpmSetting.OffsetYear = dataAry[9 + headerLength];
                 // Bit 2 of the next byte (mask 4) times 64 adds 256, acting as a ninth bit. For
                 // example, 44 with that bit set gives 300.
-                bpmSetting.HI_infPressure = dataAry[5 + temp] + ((dataAry[6 + temp] & 0b00000100) * 64);
+                bpmSetting.HI_infPressure = dataAry[5 + headerLength] + ((dataAry[6 + headerLength] & 0b00000100) * 64);
 
                 // Only bits 0 to 6 are read; bit 7 is ignored.
-                BitArray tmp = new BitArray(new byte[] { dataAry[8 + temp] });
-                bpmSetting.Setting3.MAPCorrection = tmp[0];
-                bpmSetting.Setting3.RxWakeup = tmp[1];
-                bpmSetting.Setting3.HomeAUI = tmp[2];
-                bpmSetting.Setting3.HideDiagnosticModeResults = tmp[3];
-                bpmSetting.Setting3.Bluetooth = tmp[4];
-                bpmSetting.Setting3.Bluetooth_NewUI = tmp[5];
-                bpmSetting.Setting3.FactoryTest = tmp[6];
+                BitArray setting3Bits = new BitArray(new byte[] { dataAry[8 + headerLength] });
+                bpmSetting.Setting3.MAPCorrection = setting3Bits[0];
+                bpmSetting.Setting3.RxWakeup = setting3Bits[1];
+                bpmSetting.Setting3.HomeAUI = setting3Bits[2];
+                bpmSetting.Setting3.HideDiagnosticModeResults = setting3Bits[3];
+                bpmSetting.Setting3.Bluetooth = setting3Bits[4];
+                bpmSetting.Setting3.Bluetooth_NewUI = setting3Bits[5];
+                bpmSetting.Setting3.FactoryTest = setting3Bits[6];
 
                 return true;
             }
