@@ -55,8 +55,7 @@ namespace WBP_Home
         /// </summary>
         protected override int GetTimeout(byte Command, ref Connection.Class.Command Result)
         {
-            Enum.Command Cmd = (Enum.Command)Command;
-            switch (Cmd)
+            switch ((Enum.Command)Command)
             {
                 case Enum.Command.DateTime_Write:
                 case Enum.Command.ID_WriteAndClearData:
@@ -230,20 +229,20 @@ namespace WBP_Home
                 case Enum.Command.Measurement_setting_Change:
                     // The setting-change reply is one status byte: 0x06 means ACK and 0x15 means
                     // NACK. Any other byte leaves Data null.
-                    if (EffectiveByte[0] == 0x06)
+                    if (EffectiveByte[0] == (byte)Enum.FunctionCode.ACK)
                     {
                         ToCommand.Data = Enum.Command.ACK;
                     }
-                    else if (EffectiveByte[0] == 0x15)
+                    else if (EffectiveByte[0] == (byte)Enum.FunctionCode.NACK)
                     {
                         ToCommand.Data = Enum.Command.Nack;
                     }
                     break;
 
                 case Enum.Command.DeviceVer_Read:
-                    if (DeviceInfoParser.ParseDeviceName(messageReceiced, out string stringFW))
+                    if (DeviceInfoParser.ParseDeviceName(messageReceiced, out string deviceName))
                     {
-                        switch (stringFW)
+                        switch (deviceName)
                         {
                             case "BT011":
                                 ToCommand.Data = Enum.WBP_Home_Ver.BT011;
@@ -272,16 +271,16 @@ namespace WBP_Home
                             // An unknown name is passed back as a plain string, and _WBP_Home_ver
                             // keeps its previous value.
                             default:
-                                ToCommand.Data = stringFW;
+                                ToCommand.Data = deviceName;
                                 break;
                         }
                     }
                     break;
 
                 case Enum.Command.DeviceDateTime_Read:
-                    if (DeviceInfoParser.ParseDeviceDateTime(messageReceiced, out DateTimeOffset dat))
+                    if (DeviceInfoParser.ParseDeviceDateTime(messageReceiced, out DateTimeOffset deviceDateTime))
                     {
-                        ToCommand.Data = dat;
+                        ToCommand.Data = deviceDateTime;
                     }
                     break;
 
@@ -314,7 +313,7 @@ namespace WBP_Home
                     // records give 64 bytes.
                     if (messageReceiced.Count > 5)
                     {
-                        int targetLength = (messageReceiced[3] * 17 + 28 + 1) + 1;
+                        int targetLength = messageReceiced[3] * 17 + 30;
                         if (messageReceiced.Count == targetLength)
                         {
                             if (DataParser.ParseUsuDataWithEachMeasurements(messageReceiced, out UsualDataWithEachMeasurements dataWithEach, _Offset_Year))
@@ -324,15 +323,15 @@ namespace WBP_Home
                         }
                         else
                         {
-                            // Until the full size arrives, a progress report is raised under CMD
-                            // 0x9a. The normal-return block skips 0x9a, so the transfer is not
-                            // treated as finished.
+                            // Until the full size arrives, a progress report is raised under
+                            // CasualData_include_each_Read_Progress. The normal-return block skips
+                            // that CMD, so the transfer is not treated as finished.
                             Class.Progress_Data data = new Class.Progress_Data();
                             data.Receive = messageReceiced.Count;
                             data.Total = targetLength;
                             ToCommand.Data = data;
                             this.command = ToCommand;
-                            ToCommand.CMD = 0x9a;
+                            ToCommand.CMD = (byte)Enum.Command.CasualData_include_each_Read_Progress;
                             this.CallOnReceived(ToCommand);
                         }
                     }
@@ -421,7 +420,7 @@ namespace WBP_Home
             #region Normal Return
             // Completion path: the receive buffer is reset here so the next request starts from
             // empty.
-            if (ToCommand.Data != null && ToCommand.CMD != 0x9a)
+            if (ToCommand.Data != null && ToCommand.CMD != (byte)Enum.Command.CasualData_include_each_Read_Progress)
             {
                 ResolveEvent.Set();
                 command = ToCommand;
@@ -549,9 +548,9 @@ namespace WBP_Home
                     (byte)command
                 });
 
-        private static async Task Delay(int iSecond)
+        private static async Task Delay(int milliseconds)
         {
-            await Task.Delay(iSecond);
+            await Task.Delay(milliseconds);
         }
     }
 }
