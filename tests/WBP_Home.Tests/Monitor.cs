@@ -2,6 +2,10 @@ using System.Threading;
 using Connection.Class;
 using Connection.USB;
 
+// The library gives an empty bulk read 200 ms of its 1000 ms timeout to finish; tests run one at a
+// time so that a loaded machine still leaves it that margin.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WBP_Home.Tests
 {
     /// <summary>
