@@ -7,10 +7,10 @@ namespace WBP_Home
         /// <summary>
         /// Returns the resized array, truncated or zero-padded, so the call can be chained.
         /// </summary>
-        public static Byte[] Resize(this Byte[] Byte, int newsize)
+        public static Byte[] Resize(this Byte[] bytes, int newsize)
         {
-            Array.Resize(ref Byte, newsize);
-            return Byte;
+            Array.Resize(ref bytes, newsize);
+            return bytes;
         }
 
         public static void Add(this List<Byte> list, int item)

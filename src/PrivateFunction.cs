@@ -16,14 +16,14 @@ namespace WBP_Home
         }
         internal static Byte[] GetChecksum(Byte[] byteList)
         {
-            var CheckSum = (Convert.ToString(byteList.Sum(x => (int)x) % 256, 16).ToUpper().PadLeft(2, '0'));
+            var CheckSum = Convert.ToString(byteList.Sum(x => (int)x) % 256, 16).ToUpper().PadLeft(2, '0');
             return new Byte[] { (Byte)CheckSum[0], (Byte)CheckSum[1] };
         }
         internal static bool ChecksumOK(Byte[] byteList, int start, int length)
         {
             // Compares the hex digits high-first against the two bytes that follow the range. The
             // caller must make sure those two bytes exist.
-            var CheckSum = (Convert.ToString(byteList.Skip(start).Take(length).Sum(x => (int)x) % 256, 16).ToUpper().PadLeft(2, '0')).ToCharArray();
+            var CheckSum = Convert.ToString(byteList.Skip(start).Take(length).Sum(x => (int)x) % 256, 16).ToUpper().PadLeft(2, '0').ToCharArray();
             if (CheckSum[0] == byteList[start + length] && CheckSum[1] == byteList[start + length + 1])
                 return true;
             else

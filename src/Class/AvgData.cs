@@ -22,7 +22,7 @@ namespace WBP_Home.Class
 
         #endregion
 
-        #region Einmonat
+        #region EachMeasurement
         public int Sys1 { get; set; }
 
         public int Sys2 { get; set; }

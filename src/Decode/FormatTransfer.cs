@@ -72,32 +72,32 @@ namespace WBP_Home.Decode
         /// <summary>
         /// 防止括0的數量不固定
         /// </summary>
-        /// <param name="a"></param>
+        /// <param name="binary"></param>
         /// <returns></returns>
-        public static string To8bit(string a)
+        public static string To8bit(string binary)
         {
             // Left-pads with zeros to 8 characters: "101" gives "00000101". Longer strings are
             // returned unchanged.
             string tmp = string.Empty;
-            if (a.Length != 8)
+            if (binary.Length != 8)
             {
-                for (int i = a.Length, tmpcount = 0; i < 8; i++, tmpcount++)
+                for (int i = binary.Length; i < 8; i++)
                 {
                     tmp += "0";
                 }
-                tmp += a;
+                tmp += binary;
             }
             else
             {
-                tmp = a;
+                tmp = binary;
             }
             return tmp;
         }
-        public static string ByteToString(Byte byte4)
+        public static string ByteToString(Byte value)
         {
             // The binary string has no leading zeros, for example 5 gives "101", which is why
             // To8bit exists.
-            return Convert.ToString(byte4, 2);
+            return Convert.ToString(value, 2);
         }
     }
 }

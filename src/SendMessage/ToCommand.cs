@@ -10,7 +10,6 @@ namespace WBP_Home.SendMessage
 {
     public static class ToCommand
     {
-        #region Part1
         /// <summary>
         /// 讀取 BPM 設定 2
         /// </summary>
@@ -144,7 +143,7 @@ namespace WBP_Home.SendMessage
                 // The ID is padded with zeros to 11 bytes, and each byte is sent as two uppercase
                 // hex ASCII characters, giving 22 bytes. For example, "A" becomes "41" followed by
                 // ten "00" pairs. The ID is assumed to be non-null.
-                System.Text.Encoding.ASCII.GetBytes(ID).Resize(11).Select(x => string.Format("{0:X2}", x)).Select(x => new byte[] { (Byte)x[0], (Byte)x[1] }).ToList().ForEach(x =>
+                Encoding.ASCII.GetBytes(ID).Resize(11).Select(x => string.Format("{0:X2}", x)).Select(x => new byte[] { (Byte)x[0], (Byte)x[1] }).ToList().ForEach(x =>
                 {
                     part2.AddRange(x);
                 });
@@ -257,6 +256,5 @@ namespace WBP_Home.SendMessage
         {
             return Template(Enum.Command.DeviceVer_Read);
         }
-        #endregion
     }
 }
